@@ -1,0 +1,259 @@
+using FlexBench.Primitives;
+using System;
+
+
+namespace FlexBench.Device.Visa
+{
+    /// <summary>
+    /// TCP/IP connection based VISA device IO session that mainly handles binary IO data
+    /// with built-in interface that uses native IVI.NET driver.
+    /// </summary>
+    public class VTCPSession : MessageDeviceSession
+    {
+        #region Methods.API.Versions
+        /// <summary>
+        /// Gets device resource string by index with VISA syntax of:
+        /// TCPIP[board]::host address::port::SOCKET
+        /// </summary>
+        public override Object GetParameter(string name)
+        {
+            // No try/catch here, so an exception from the socket timeout read leaves the critical
+            // section set and reaches the caller.
+            switch(name)
+            {
+                // Device.
+                case "Device.ResourceString": return (RR.Device != null) ? RR.Device.ResourceString : null;
+                case "Device.ManufacturerName": return (RR.Device != null) ? RR.Device.ManufacturerName : null;
+                case "Device.ModelCode": return (RR.Device != null) ? RR.Device.ModelCode : null;
+                case "Device.SerialNumber": return (RR.Device != null) ? RR.Device.SerialNumber : null;
+                // TCP(IP) attributes.
+                case "TCPIP.BoardNumber":
+                    return (RR.Device != null) ? RR.Device.BoardNumber : null;
+                case "TCPIP.HardwareInterface":
+                    return (RR.Device != null) ? RR.Device.HardwareInterface : null;
+                case "TCPIP.Host":
+                    // Host, Alias, Port and Protocol come from RR itself and are returned even
+                    // with no device bound.
+                    return RR.Host;
+                case "TCPIP.LockUsername":
+                    return RR.Alias;
+                case "TCPIP.Port":
+                    return RR.Port;
+                case "TCPIP.Protocol":
+                    return RR.Protocol;
+                case "TCPIP.ResourceClass":
+                    return (RR.Device != null) ? RR.Device.ResourceClass : null;
+                case "TCPIP.ResourceManager":
+                    return (RR.Device != null) ? RR.Device.ResourceManager : null;
+                case "TCPIP.ResourceName":
+                    return (RR.Device != null) ? RR.Device.ResourceName : null;
+                case "TCPIP.ResourceType":
+                    return (RR.Device != null) ? RR.Device.ResourceType : null;
+                case "TCPIP.ResourceVersion":
+                    return (RR.Device != null) ? RR.Device.ResourceVersion : null;
+                case "TCPIP.SocketSendTimeoutMilliseconds":
+                    setCriticalSection();
+                    // Read under the critical section; RR.Device is not null-checked, so a missing
+                    // device throws.
+                    Object obj = RR.Device.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout);
+                    unsetCriticalSection();
+                    return obj;
+            }
+            return base.GetParameter(name);
+        }
+        #endregion
+
+        #region Methods.API.Sessions
+        /// <summary>
+        /// Connects to the device.
+        /// </summary>
+        public override Boolean Open()
+        {
+            try
+            {
+                // Super class for read/write buffers and queues.
+                if(!base.Open())
+                {
+                    throw new InvalidOperationException("Failed to do common open procedure.");
+                }
+                // Native driver IO session.
+                _visaMessageDevice = (IVisaMessageDevice)RR.Device.ToMessageBasedSession();
+                VBMD.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
+                // Attributes.
+                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout, 100);
+                // Taken from the NoDelay setting; the cast throws if that setting is not a
+                // Boolean.
+                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketNoDelayEnabled, (Boolean)SettingsSession[EDeviceSetting.NoDelay]);
+                // Buffer sizes.
+                VBMD.ReceiveBufferSize = ReadBufferSize;
+                VBMD.SendBufferSize = WriteBufferSize;
+                VBMD.Clear();
+                // Read notification.
+                PeekCounter = ReadBufferSize - 1;
+                // In the IVI.NET driver, there are no literals, as strings are plugged via TCP/IP as-is.
+                char[] c = new char[] { VBMD.TerminationCharacter };
+                // The configured termination string is split on the session termination character
+                // and joined again, which removes every occurrence of that character; for example
+                // "a\nb" with '\n' gives "ab".
+                String[] ss = ((String)SettingsSession[EDeviceSetting.TerminationCharacter]).Split(c);
+                VBMD.TerminationCharacterEnabled = (Boolean)SettingsSession[EDeviceSetting.TerminationCharacterEnable];
+                // No termination method is applied on receive; only TerminationString keeps the
+                // setting.
+                ReceiveEndTermination = EReceiveEndTerminationMethod.none;
+                TerminationString = String.Concat(ss);
+                // Device state.
+                _isNew =
+                _isDisposed =
+                    false;
+                _isOpen =
+                    true;
+                // Ready.
+                setReady();
+                return true;
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+            return false;
+        }
+        /// <summary>
+        /// Disconnects from the device and closes connection.
+        /// </summary>
+        public override void Close()
+        {
+            try
+            {
+                // DeInit.
+                if(RR.Device != null)
+                {
+                    // Clears the hardware buffers without draining the queue, so queued bytes are
+                    // dropped.
+                    setCriticalSection();
+                    // Clear output and input hardware buffer.
+                    VBMD.Clear();
+                    unsetCriticalSection();
+                    // Check for pending block.
+                    checkPendingBlockAbort();
+                }
+                // Base.
+                base.Close();
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+            // Waitable state after session is closed.
+            signalIdle();
+            // Runs even if the close threw, so waiters are released.
+            setNotReady();
+        }
+        #endregion
+
+        #region Methods.API.Resources
+        /// <summary>
+        /// Gets a collection of the TCP/IP device session string names.
+        /// Each string uniquely describes session resource connection.
+        /// </summary>
+        public static String[] GetResources()
+        {
+            // No TCP/IP resources are listed; callers must handle null.
+            return null;
+        }
+        #endregion
+
+        #region Dispose.Dispose
+        /// <summary>
+        /// Releases resources associated with device session.
+        /// </summary>
+        protected override void Dispose(Boolean disposing)
+        {
+            // Flags are reset only on the first managed dispose; the native dispose below runs on
+            // every call.
+            if(!_isDisposed)
+            {
+                // Managed (wrappers, state flags).
+                if(disposing)
+                {
+                    // Reset flags.
+                    _isDisposed =
+                    _isOpen =
+                        false;
+                    setNotReady();
+                }
+            }
+            // Native (IVI.NET session).
+            try
+            {
+                dispose();
+                _isDisposed = true;
+            }
+            catch(Exception ex) { _lastException = ex; }
+            base.Dispose(disposing);
+        }
+        #endregion
+
+        #region Methods.ThreadEvents
+        /// <summary>
+        /// Tries to get exclusive access to IO resource and returns pending data if
+        /// maximum of the preallocated byte count is reached.
+        /// </summary>
+        protected override void WriteDevice(Int32 count)
+        {
+            // Stays 0 when the queue is empty, so RemoveFast removes nothing.
+            Int32 sizeToWrite=0;
+            try
+            {
+                // Get preferred byte count depending on device HW and SW capabilities.
+                Int32 sizeWarrantyHW = VBMD.GetAttribute(WarrantyQueueWriteSizeName),
+                      sizeWarrantySW = WriteBufferSize;
+                // Non-atomic.
+                setCriticalSection();
+                // Writes once per call at most: count bytes in synchronous mode, otherwise a
+                // single block the size of the write buffer.
+                if(0 < Queue.Count)
+                {
+                    sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                ? VBMD.Write(Queue.GetFast(count, true), count)
+                                : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                }
+                unsetCriticalSection();
+                // Extract bytes from queue.
+                sizeToWrite = Queue.RemoveFast(sizeToWrite);
+                // Reset critical section if no more threads are waiting.
+                if(getQueueConcurrency() == 0)
+                {
+                    signalIdle();
+                }
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+        }
+        /// <summary>
+        /// Tries to get exclusive access to IO resource and discard pending data.
+        /// </summary>
+        protected override void FlushDevice()
+        {
+            try
+            {
+                // Discarding queued data is done under the critical section so it does not run
+                // during a write.
+                setCriticalSection();
+                Queue.RemoveAllFast();
+                unsetCriticalSection();
+                // Reset critical section if no more threads are waiting.
+                if(getQueueConcurrency() == 0)
+                {
+                    signalIdle();
+                }
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+        }
+        #endregion
+    }
+}

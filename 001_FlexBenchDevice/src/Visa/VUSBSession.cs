@@ -1,0 +1,348 @@
+using FlexBench.Primitives;
+using System;
+
+
+namespace FlexBench.Device.Visa
+{
+    /// <summary>
+    /// USB connection based VISA device IO session that mainly handles binary IO data
+    /// with built-in interface that uses native IVI.NET driver.
+    /// </summary>
+    public class VUSBSession : MessageDeviceSession
+    {
+        #region Methods.API.Versions
+        /// <summary>
+        /// Gets device resource string by index with VISA syntax of:
+        /// USB[board]::manufacturer ID (MID)[::product ID (PID)[::serial number (SN)]]::[interface number (INTFC)]::RAW
+        /// </summary>
+        public override Object GetParameter(string name)
+        {
+            // Only filled for the buffer size query, which has to be read under the critical
+            // section before it is returned.
+            Object obj = null;
+            try
+            {
+                switch(name)
+                {
+                    // Device.
+                    case "Device.ResourceString": return (RR.Device != null) ? RR.Device.ResourceString : null;
+                    // Each device lookup returns null rather than throwing while no device is
+                    // bound.
+                    case "Device.ManufacturerName": return (RR.Device != null) ? RR.Device.ManufacturerName : null;
+                    case "Device.ModelCode": return (RR.Device != null) ? RR.Device.ModelCode : null;
+                    case "Device.SerialNumber": return (RR.Device != null) ? RR.Device.SerialNumber : null;
+                    // Interface.
+                    case "USB.InterfaceNumber":
+                    case "INTFC":
+                        // Both names map to the same value, and 0 is returned when no device is
+                        // bound.
+                        return (RR.Device != null) ? RR.Device.InterfaceNumber : 0;
+                    case "USB.Protocol":
+                        return (RR.Device != null) ? RR.Device.Protocol : null;
+                    case "USB.ControlTransfer.BufferSize":
+                        // Unlike the other cases this one reads RR.Device with no null check, so a
+                        // missing device throws and falls through to the base lookup.
+                        setCriticalSection();
+                        obj = RR.Device.ControlTransfer.BufferSize;
+                        unsetCriticalSection();
+                        return obj;
+                    // USB Resource.
+                    case "USB.BoardNumber":
+                        return (RR.Device != null) ? RR.Device.BoardNumber : null;
+                    case "USB.HardwareInterface":
+                        return (RR.Device != null) ? RR.Device.HardwareInterface : null;
+                    case "USB.ResourceClass":
+                        return (RR.Device != null) ? RR.Device.ResourceClass : null;
+                    case "USB.ResourceManager":
+                        return (RR.Device != null) ? RR.Device.ResourceManager : null;
+                    case "USB.ResourceName":
+                        return (RR.Device != null) ? RR.Device.ResourceName : null;
+                    case "USB.ResourceType":
+                        return (RR.Device != null) ? RR.Device.ResourceType : null;
+                    case "USB.ResourceVersion":
+                        return (RR.Device != null) ? RR.Device.ResourceVersion : null;
+                }
+            }
+            catch(Exception ex)
+            {
+                // An exception is kept in _lastException and not rethrown, so the base class
+                // lookup still runs.
+                _lastException = ex;
+            }
+            // Names not matched above, and names whose lookup threw, are answered by the base
+            // class.
+            return base.GetParameter(name);
+        }
+        #endregion
+
+        #region Methods.API.Sessions
+        /// <summary>
+        /// Connects to the device.
+        /// </summary>
+        public override Boolean Open()
+        {
+            try
+            {
+                // Super class for read/write buffers and queues.
+                if(!base.Open())
+                {
+                    // Thrown so the catch records it and Open returns false; the base class sets
+                    // up the buffers and queues that are needed below.
+                    throw new InvalidOperationException("Failed to do common open procedure.");
+                }
+                // Native driver device IO session.
+                MessageBasedSession ses = (MessageBasedSession)RR.Device.ToMessageBasedSession();
+                // The request timeout setting is a TimeSpan; for example 2.5 s becomes 2500 ms.
+                ses.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
+                // InterfaceNumber -1 takes only the exclusive lock; the Device protocol value only
+                // loads the configuration; any other value does both.
+                switch(RR.InterfaceNumber)
+                {
+                    case -1: ses.AccessMode = AccessModes.ExclusiveLock; break;
+                    case (Int32)EInterfaceProtocol.Device: ses.AccessMode = AccessModes.LoadConfig; break;
+                    default: ses.AccessMode = AccessModes.ExclusiveLock | AccessModes.LoadConfig; break;
+                }
+                // Assigned only after the access mode is set, so VBMD is never used on a session
+                // whose access mode is unset.
+                _visaMessageDevice = (IVisaMessageDevice)ses;
+                // Buffer sizes.
+                setCriticalSection();
+                // The control transfer buffer and the receive buffer both use ReadBufferSize, so
+                // both hold the same number of bytes.
+                RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
+                ses.ReceiveBufferSize = ReadBufferSize;
+                ses.SendBufferSize = WriteBufferSize;
+                unsetCriticalSection();
+                // Clear everything.
+                ses.Clear();
+                // Read notification.
+                setCriticalSection();
+                // One below the buffer size, for example 1023 for a 1024-byte read buffer.
+                PeekCounter = ReadBufferSize - 1;
+                unsetCriticalSection();
+                // Device state,
+                _isNew =
+                _isDisposed =
+                    false;
+                // Set only after every step above has succeeded; any earlier exception leaves
+                // _isOpen unchanged and the method returns false.
+                _isOpen =
+                    true;
+                // Ready.
+                setReady();
+                return true;
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+            return false;
+        }
+        /// <summary>
+        /// Disconnects from the device and closes connection.
+        /// </summary>
+        public override void Close()
+        {
+            try
+            {
+                // DeInit.
+                if(RR.Device != null)
+                {
+                    // The critical section is held while the queue drains, the pending request
+                    // finishes and the hardware buffers are cleared.
+                    setCriticalSection();
+                    // Send all bytes pending in the queue.
+                    VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, true);
+                    // Remaining queued bytes are requested and the method blocks until they are
+                    // written, so Clear does not drop them.
+                    if(Queue.Count != 0)
+                    {
+                        setBlock();
+                        raiseOnDataRequested(DeviceCapabilityFlags.QueueWriting);
+                        waitBlock();
+                    }
+                    // Wait for pending request.
+                    waitNotRequest();
+                    // Clear output and input hardware buffer.
+                    VBMD.Clear();
+                    // Released before the pending block check and the base close, which may need
+                    // the critical section too.
+                    unsetCriticalSection();
+                    // Check for pending block.
+                    checkPendingBlockAbort();
+                }
+                // Base.
+                base.Close();
+            }
+            catch(Exception ex)
+            {
+                // Close never throws; an exception is kept in _lastException and the session still
+                // goes idle and not ready below.
+                _lastException = ex;
+            }
+            // Waitable state after session is closed.
+            signalIdle();
+            // Runs even when the device or base close threw, so waiting threads are released.
+            setNotReady();
+        }
+        #endregion
+
+        #region Methods.API.Resources
+        /// <summary>
+        /// Gets a collection of the USB device session string names.
+        /// Each string uniquely describes session resource connection.
+        /// </summary>
+        public static String[] GetResources()
+        {
+            // No USB resources are listed; callers must handle null.
+            return null;
+        }
+        #endregion
+
+        #region Dispose.Dispose
+        /// <summary>
+        /// Releases resources associated with device session.
+        /// </summary>
+        protected override void Dispose(Boolean disposing)
+        {
+            // Flags are reset only on the first managed dispose; the native dispose below runs on
+            // every call.
+            if(!_isDisposed)
+            {
+                // Managed (wrappers, state flags).
+                if(disposing)
+                {
+                    // Reset flags.
+                    _isDisposed =
+                    _isOpen =
+                        false;
+                    setNotReady();
+                }
+            }
+            // Native (IVI.NET session).
+            try
+            {
+                dispose();
+                // Marked disposed only when the native dispose succeeded; a failure leaves the
+                // flag false.
+                _isDisposed = true;
+            }
+            catch(Exception ex) { _lastException = ex; }
+            base.Dispose(disposing);
+        }
+        #endregion
+
+        #region Methods.ThreadEvents
+        /// <summary>
+        /// Tries to get exclusive access to IO resource and returns pending data if
+        /// maximum of the preallocated byte count is reached.
+        /// </summary>
+        protected override void WriteDevice(Int32 count)
+        {
+            // Byte count actually written; it is passed to RemoveFast, which returns the count
+            // removed.
+            Int32 sizeToWrite=0;
+            try
+            {
+                // Get preferred byte count depending on device HW and SW capabilities.
+                Int32 sizeWarrantyHW = VBMD.GetAttribute(WarrantyQueueWriteSizeName),
+                      sizeWarrantySW = WriteBufferSize;
+                // A positive hardware guarantee size sends one chunk of that size; 0 falls back to
+                // looping in chunks of the write buffer size.
+                if(sizeWarrantyHW > 0)
+                {
+                    setCriticalSection();
+                    // In synchronous mode exactly count bytes are sent; otherwise one block of
+                    // sizeWarrantyHW bytes, for example 512.
+                    sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                ? VBMD.Write(Queue.GetFast(count, true), count)
+                                : VBMD.Write(Queue.GetFast(sizeWarrantyHW, true), sizeWarrantyHW);
+                    unsetCriticalSection();
+                    // Bytes are removed only after the write, so a throwing write leaves them
+                    // queued.
+                    sizeToWrite = Queue.RemoveFast(sizeToWrite);
+                    // Reset critical section if no more threads are waiting.
+                    if(getQueueConcurrency() == 0)
+                    {
+                        signalIdle();
+                    }
+                }
+                else // (sizeWarrantyHW == 0)
+                {
+                    // The inter-packet reserve time that interval and packageDelay use between the
+                    // bulk writes below.
+                    Single bulkPackageNetSize = 0;
+                    // Block and send only if not zero bytes should be sent.
+                    if(count > 0)
+                    {
+                        // Use lock-free inter-BULK-packet reserve interval.
+                        interval(ref bulkPackageNetSize);
+                        // Use lock.
+                        setCriticalSection();
+                        // count is capped at the queue length, so the loop never asks for more
+                        // bytes than are queued.
+                        if(Queue.Count < count)
+                        {
+                            count = Queue.Count;
+                        }
+                        // Repeats until count bytes are written; for example count 3000 in
+                        // synchronous mode is sent as the remaining bytes on each pass.
+                        while(sizeToWrite < count)
+                        {
+                            // Bytes still to be sent in this call, for example 3000 - 1024 = 1976
+                            // after the first pass.
+                            Int32 rest = count - sizeToWrite;
+                            sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                        ? VBMD.Write(Queue.GetFast(rest, true), rest)
+                                        : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                            // packageDelay runs under SyncDeviceIO so the delay between bulk
+                            // packets is not interleaved with other device IO.
+                            lock(SyncDeviceIO)
+                            {
+                                // Make sure next transfer is queued immediately.
+                                packageDelay(ref bulkPackageNetSize);
+                            }
+                        }
+                        unsetCriticalSection();
+                        // Removes only the bytes reported as written, so an unsent tail stays
+                        // queued for the next call.
+                        sizeToWrite = Queue.RemoveFast(sizeToWrite);
+                        // Reset critical section if no more threads are waiting.
+                        if(getQueueConcurrency() == 0)
+                        {
+                            signalIdle();
+                        }
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+        }
+        /// <summary>
+        /// Tries to get exclusive access to IO resource and discard pending data.
+        /// </summary>
+        protected override void FlushDevice()
+        {
+            // Discarding queued data is done under the critical section so it does not run during
+            // a write.
+            try
+            {
+                setCriticalSection();
+                Queue.RemoveAllFast();
+                unsetCriticalSection();
+                // Reset critical section if no more threads are waiting.
+                if(getQueueConcurrency() == 0)
+                {
+                    signalIdle();
+                }
+            }
+            catch(Exception ex)
+            {
+                _lastException = ex;
+            }
+        }
+        #endregion
+    }
+}
