@@ -163,8 +163,9 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public static String[] GetResources()
         {
-            // No GPIB resources are listed; callers must handle null.
-            return null;
+            // The GPIB resources the driver lists; null when it lists none, which callers handle.
+            String[] resources = NationalInstruments.Visa.ResourceManager.Find("GPIB?*INSTR");
+            return (resources.Length != 0) ? resources : null;
         }
         #endregion
 

@@ -17,8 +17,8 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public override Object GetParameter(string name)
         {
-            // No try/catch here, so an exception from the socket timeout read leaves the critical
-            // section set and reaches the caller.
+            // No try/catch here, so an exception from the socket timeout read reaches the caller;
+            // the critical section is released on every path.
             switch(name)
             {
                 // Device.
@@ -53,11 +53,16 @@ namespace FlexBench.Device.Visa
                     return (RR.Device != null) ? RR.Device.ResourceVersion : null;
                 case "TCPIP.SocketSendTimeoutMilliseconds":
                     setCriticalSection();
-                    // Read under the critical section; RR.Device is not null-checked, so a missing
-                    // device throws.
-                    Object obj = RR.Device.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout);
-                    unsetCriticalSection();
-                    return obj;
+                    try
+                    {
+                        // Read under the critical section; RR.Device is not null-checked, so a
+                        // missing device throws.
+                        return RR.Device.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout);
+                    }
+                    finally
+                    {
+                        unsetCriticalSection();
+                    }
             }
             return base.GetParameter(name);
         }
@@ -157,8 +162,9 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public static String[] GetResources()
         {
-            // No TCP/IP resources are listed; callers must handle null.
-            return null;
+            // The TCP/IP resources the driver lists; null when it lists none, which callers handle.
+            String[] resources = NationalInstruments.Visa.ResourceManager.Find("TCPIP?*SOCKET");
+            return (resources.Length != 0) ? resources : null;
         }
         #endregion
 

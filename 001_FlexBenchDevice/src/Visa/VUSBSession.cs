@@ -41,10 +41,17 @@ namespace FlexBench.Device.Visa
                         return (RR.Device != null) ? RR.Device.Protocol : null;
                     case "USB.ControlTransfer.BufferSize":
                         // Unlike the other cases this one reads RR.Device with no null check, so a
-                        // missing device throws and falls through to the base lookup.
+                        // missing device throws and falls through to the base lookup; the critical
+                        // section is released either way.
                         setCriticalSection();
-                        obj = RR.Device.ControlTransfer.BufferSize;
-                        unsetCriticalSection();
+                        try
+                        {
+                            obj = RR.Device.ControlTransfer.BufferSize;
+                        }
+                        finally
+                        {
+                            unsetCriticalSection();
+                        }
                         return obj;
                     // USB Resource.
                     case "USB.BoardNumber":
@@ -194,8 +201,9 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public static String[] GetResources()
         {
-            // No USB resources are listed; callers must handle null.
-            return null;
+            // The USB resources the driver lists; null when it lists none, which callers handle.
+            String[] resources = NationalInstruments.Visa.ResourceManager.Find("USB?*RAW");
+            return (resources.Length != 0) ? resources : null;
         }
         #endregion
 
