@@ -274,10 +274,7 @@ namespace FlexBench.Device
         /// </summary>
         protected void checkPendingBlockAbort()
         {
-            if(!_idle.IsSet)
-            {
-                signalIdle();
-            }
+            signalIdle();
         }
         /// <summary>
         /// Waits, at most the request timeout, until no data request is in progress.

@@ -57,7 +57,7 @@ namespace FlexBench.Device.Visa
         #region Methods
         public Object GetAttribute(ResourceAttribute attribute)
         {
-            return _session.GetAttribute(attribute.ToString());
+            return ToMessageBasedSession().GetAttribute(attribute);
         }
         public MessageBasedSession ToMessageBasedSession()
         {
