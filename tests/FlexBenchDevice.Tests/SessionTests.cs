@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using FlexBench.Device;
 using FlexBench.Device.Visa;
@@ -160,6 +161,29 @@ namespace FlexBench.Device.Tests
             using var instrument = Instrument.Add(resource);
             session.Close();
             Assert.Equal(Data(sentOnClose), Received(instrument));
+        }
+
+        [Theory]
+        [InlineData("GPIB0::11::INSTR")]
+        [InlineData("USB0::0x1::0x7::SN::RAW")]
+        public async Task FailedWriteOnOneThreadLeavesTheSessionFreeForOthers(String resource)
+        {
+            var unplugged = Instrument.Add(resource);
+            using MessageDeviceSession session = resource.StartsWith("GPIB") ? Opened<VGPIBSession>(resource) : Opened<VUSBSession>(resource);
+            unplugged.Dispose();
+            Boolean written = true;
+            var writer = new Thread(() => written = session.Write(Data(100)));
+            writer.Start();
+            writer.Join();
+            Assert.False(written);
+
+            using var instrument = Instrument.Add(resource);
+            Assert.True(await Task.Run(() =>
+            {
+                session.Flush();
+                return session.Write(Data(10));
+            }).WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(Data(10), Received(instrument));
         }
 
         [Theory]

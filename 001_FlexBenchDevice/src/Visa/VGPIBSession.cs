@@ -215,36 +215,43 @@ namespace FlexBench.Device.Visa
                 Int32 sizeWarranty = VBMD.GetAttribute(WarrantyQueueWriteSizeName);
                 // Block and send.
                 setCriticalSection();
-                // A positive guarantee size sends one chunk of that size; otherwise the loop below
-                // writes blocks of at least SizeMin bytes.
-                if(sizeWarranty > 0)
+                try
                 {
-                    sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                ? VBMD.Write(Queue.GetFast(count, true), count)
-                                : VBMD.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
-                }
-                else
-                {
-                    // Here sizeWarranty becomes SizeMin, so in asynchronous mode each pass writes
-                    // SizeMin bytes.
-                    Int32 sizeMin = SizeMin,
-                          sizeToSend = 0;
-                    sizeWarranty = sizeMin;
-                    // With count 0 or less the loop does not run and nothing is written.
-                    while(sizeToWrite < count)
+                    // A positive guarantee size sends one chunk of that size; otherwise the loop below
+                    // writes blocks of at least SizeMin bytes.
+                    if(sizeWarranty > 0)
                     {
-                        // Block.
-                        Int32 rest = count - sizeToWrite;
-                        // At least SizeMin bytes are sent per pass; for example rest 10 with
-                        // SizeMin 64 sends 64 bytes.
-                        sizeToSend = rest > sizeMin ? rest : sizeMin;
-                        sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                    ? VBMD.Write(Queue.GetFast(sizeToSend, true), sizeToSend)
+                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                    ? VBMD.Write(Queue.GetFast(count, true), count)
                                     : VBMD.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
                     }
+                    else
+                    {
+                        // Here sizeWarranty becomes SizeMin, so in asynchronous mode each pass writes
+                        // SizeMin bytes.
+                        Int32 sizeMin = SizeMin,
+                              sizeToSend = 0;
+                        sizeWarranty = sizeMin;
+                        // With count 0 or less the loop does not run and nothing is written.
+                        while(sizeToWrite < count)
+                        {
+                            // Block.
+                            Int32 rest = count - sizeToWrite;
+                            // At least SizeMin bytes are sent per pass; for example rest 10 with
+                            // SizeMin 64 sends 64 bytes.
+                            sizeToSend = rest > sizeMin ? rest : sizeMin;
+                            sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                        ? VBMD.Write(Queue.GetFast(sizeToSend, true), sizeToSend)
+                                        : VBMD.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
+                        }
+                    }
                 }
-                // Released before the queue removal and the idle signal.
-                unsetCriticalSection();
+                finally
+                {
+                    // Released on every path, before the queue removal and the idle signal;
+                    // a failed write leaves its bytes queued.
+                    unsetCriticalSection();
+                }
                 // Remove bytes from queue.
                 sizeToWrite = Queue.RemoveFast(sizeToWrite);
                 // Reset critical section if no more threads are waiting.

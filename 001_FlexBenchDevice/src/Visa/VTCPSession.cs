@@ -215,15 +215,22 @@ namespace FlexBench.Device.Visa
                       sizeWarrantySW = WriteBufferSize;
                 // Non-atomic.
                 setCriticalSection();
-                // Writes once per call at most: count bytes in synchronous mode, otherwise a
-                // single block the size of the write buffer.
-                if(0 < Queue.Count)
+                try
                 {
-                    sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                ? VBMD.Write(Queue.GetFast(count, true), count)
-                                : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                    // Writes once per call at most: count bytes in synchronous mode, otherwise a
+                    // single block the size of the write buffer.
+                    if(0 < Queue.Count)
+                    {
+                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                    ? VBMD.Write(Queue.GetFast(count, true), count)
+                                    : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                    }
                 }
-                unsetCriticalSection();
+                finally
+                {
+                    // Released on every path; a failed write leaves its bytes queued.
+                    unsetCriticalSection();
+                }
                 // Extract bytes from queue.
                 sizeToWrite = Queue.RemoveFast(sizeToWrite);
                 // Reset critical section if no more threads are waiting.

@@ -260,12 +260,18 @@ namespace FlexBench.Device.Visa
                 if(sizeWarrantyHW > 0)
                 {
                     setCriticalSection();
-                    // In synchronous mode exactly count bytes are sent; otherwise one block of
-                    // sizeWarrantyHW bytes, for example 512.
-                    sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                ? VBMD.Write(Queue.GetFast(count, true), count)
-                                : VBMD.Write(Queue.GetFast(sizeWarrantyHW, true), sizeWarrantyHW);
-                    unsetCriticalSection();
+                    try
+                    {
+                        // In synchronous mode exactly count bytes are sent; otherwise one block of
+                        // sizeWarrantyHW bytes, for example 512.
+                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                    ? VBMD.Write(Queue.GetFast(count, true), count)
+                                    : VBMD.Write(Queue.GetFast(sizeWarrantyHW, true), sizeWarrantyHW);
+                    }
+                    finally
+                    {
+                        unsetCriticalSection();
+                    }
                     // Bytes are removed only after the write, so a throwing write leaves them
                     // queued.
                     sizeToWrite = Queue.RemoveFast(sizeToWrite);
@@ -287,31 +293,37 @@ namespace FlexBench.Device.Visa
                         interval(ref bulkPackageNetSize);
                         // Use lock.
                         setCriticalSection();
-                        // count is capped at the queue length, so the loop never asks for more
-                        // bytes than are queued.
-                        if(Queue.Count < count)
+                        try
                         {
-                            count = Queue.Count;
-                        }
-                        // Repeats until count bytes are written; for example count 3000 in
-                        // synchronous mode is sent as the remaining bytes on each pass.
-                        while(sizeToWrite < count)
-                        {
-                            // Bytes still to be sent in this call, for example 3000 - 1024 = 1976
-                            // after the first pass.
-                            Int32 rest = count - sizeToWrite;
-                            sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                        ? VBMD.Write(Queue.GetFast(rest, true), rest)
-                                        : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
-                            // packageDelay runs under SyncDeviceIO so the delay between bulk
-                            // packets is not interleaved with other device IO.
-                            lock(SyncDeviceIO)
+                            // count is capped at the queue length, so the loop never asks for more
+                            // bytes than are queued.
+                            if(Queue.Count < count)
                             {
-                                // Make sure next transfer is queued immediately.
-                                packageDelay(ref bulkPackageNetSize);
+                                count = Queue.Count;
+                            }
+                            // Repeats until count bytes are written; for example count 3000 in
+                            // synchronous mode is sent as the remaining bytes on each pass.
+                            while(sizeToWrite < count)
+                            {
+                                // Bytes still to be sent in this call, for example 3000 - 1024 = 1976
+                                // after the first pass.
+                                Int32 rest = count - sizeToWrite;
+                                sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
+                                            ? VBMD.Write(Queue.GetFast(rest, true), rest)
+                                            : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                                // packageDelay runs under SyncDeviceIO so the delay between bulk
+                                // packets is not interleaved with other device IO.
+                                lock(SyncDeviceIO)
+                                {
+                                    // Make sure next transfer is queued immediately.
+                                    packageDelay(ref bulkPackageNetSize);
+                                }
                             }
                         }
-                        unsetCriticalSection();
+                        finally
+                        {
+                            unsetCriticalSection();
+                        }
                         // Removes only the bytes reported as written, so an unsent tail stays
                         // queued for the next call.
                         sizeToWrite = Queue.RemoveFast(sizeToWrite);
