@@ -23,6 +23,8 @@ namespace NationalInstruments.Visa
             _attributes["WarrantyQueueWriteSize"] = instrument?.WarrantyQueueWriteSize ?? 0;
             _attributes["SynchronousIOMode"] = instrument?.SynchronousIO ?? true;
             _attributes[nameof(ResourceAttribute.SuppressEndEnabled)] = false;
+            if(instrument != null && (String)attributes["HardwareInterface"] == "USB")
+                _attributes["Protocol"] = instrument.Protocol;
             if(instrument != null)
                 instrument.ServiceRequest += OnInstrumentServiceRequest;
         }

@@ -83,8 +83,9 @@ namespace FlexBench.Device.Tests
                 client.GetStream().CopyTo(stream);
                 return stream.ToArray();
             });
-            using (var session = Opened<VTCPSession>(resource))
+            using (var session = Opened<VTCPSession>(resource + ":bench::key::500"))
             {
+                Assert.Equal("bench", session.GetParameter("TCPIP.LockUsername"));
                 Assert.Equal(100, session.GetParameter("TCPIP.SocketSendTimeoutMilliseconds"));
                 Assert.True(session.Write(Data(10000)));
                 session.Close();
@@ -97,13 +98,14 @@ namespace FlexBench.Device.Tests
         public void UsbSessionWritesAndReadsParameters()
         {
             const String resource = "USB0::0x0957::0x1755::MY01::2::RAW";
-            using var instrument = Instrument.Add(resource);
+            using var instrument = Instrument.Add(resource, protocol: 1);
             using var session = Opened<VUSBSession>(resource);
 
             Assert.True(session.Write(Data(300)));
             Assert.Equal(Data(300), Received(instrument));
             Assert.Equal("MY01", session.GetParameter("Device.SerialNumber"));
             Assert.Equal(2, session.GetParameter("INTFC"));
+            Assert.Equal(1, session.GetParameter("USB.Protocol"));
             Assert.Equal(4096, session.GetParameter("USB.ControlTransfer.BufferSize"));
             Assert.Equal(TimeSpan.FromSeconds(2), session.GetParameter("RequestTimeout"));
             Assert.Null(session.GetParameter("USB.Unknown"));

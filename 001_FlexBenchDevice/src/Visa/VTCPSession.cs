@@ -13,7 +13,7 @@ namespace FlexBench.Device.Visa
         #region Methods.API.Versions
         /// <summary>
         /// Gets device resource string by index with VISA syntax of:
-        /// TCPIP[board]::host address::port::SOCKET
+        /// TCPIP[board]::host address::port::SOCKET:LockUsername::LockKey::LockTimeout_ms
         /// </summary>
         public override Object GetParameter(string name)
         {

@@ -11,13 +11,14 @@ namespace FlexBench.Device.Visa
     public class VisaResource
     {
         #region Fields
-        // GPIB[board]::primary[::secondary]::INSTR[:LockUsername::LockKey::LockTimeout_ms]
-        // TCPIP[board]::host::port::SOCKET
-        // USB[board]::MID[::PID[::SN[::[INTFC]]]]::RAW
+        // GPIB[board]::primary[::secondary]::INSTR, TCPIP[board]::host::port::SOCKET or
+        // USB[board]::MID[::PID[::SN[::[INTFC]]]]::RAW, each with an optional lock part
+        // [:LockUsername::LockKey::LockTimeout_ms]
         private static readonly Regex Syntax = new Regex(
-            @"^(?:(?<name>GPIB\d*::(?<address>\d+)(?:::\d+)?::(?<protocol>INSTR))(?::(?<alias>[^:]*)::[^:]*::\d+)?" +
+            @"^(?:(?<name>GPIB\d*::(?<address>\d+)(?:::\d+)?::(?<protocol>INSTR))" +
             @"|(?<name>TCPIP\d*::(?<host>[^:]+)::(?<port>\d+)::(?<protocol>SOCKET))" +
-            @"|(?<name>USB\d*::[^:]+(?:::[^:]+(?:::[^:]+(?:::(?<interface>-?\d*))?)?)?::(?<protocol>RAW)))$",
+            @"|(?<name>USB\d*::[^:]+(?:::[^:]+(?:::[^:]+(?:::(?<interface>-?\d*))?)?)?::(?<protocol>RAW)))" +
+            @"(?::(?<alias>[^:]*)::[^:]*::\d+)?$",
             RegexOptions.IgnoreCase);
         #endregion
 
@@ -37,7 +38,7 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public String Protocol { get; private set; }
         /// <summary>
-        /// Lock user name of a GPIB resource string.
+        /// Lock user name of the resource string, null where it has no lock part.
         /// </summary>
         public String Alias { get; private set; }
         /// <summary>
