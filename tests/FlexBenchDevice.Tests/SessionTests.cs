@@ -192,15 +192,18 @@ namespace FlexBench.Device.Tests
         [InlineData("USB0::0x1::0x5::SN::RAW", false)]
         [InlineData("USB0::0x1::0x5::SN::0::RAW", true)]
         [InlineData("USB0::0x1::0x5::SN::1::RAW", false)]
-        public void UsbAccessModeLocksTheDeviceUnlessItsInterfaceIsTheDeviceProtocol(String resource, Boolean shared)
+        public async Task UsbAccessModeLocksTheDeviceUnlessItsInterfaceIsTheDeviceProtocol(String resource, Boolean shared)
         {
             using var instrument = Instrument.Add(resource);
             var first = Opened<VUSBSession>(resource);
             using var second = Session<VUSBSession>(resource);
 
             Assert.Equal(shared, second.Open());
+            var closing = new Thread(second.Close);
+            closing.Start();
+            closing.Join();
             first.Dispose();
-            Assert.True(second.IsOpen || second.Open(), second.LastException?.ToString());
+            Assert.True(await Task.Run(second.Open).WaitAsync(TimeSpan.FromSeconds(5)), second.LastException?.ToString());
         }
 
         [Theory]

@@ -132,14 +132,20 @@ namespace FlexBench.Device.Visa
                     // Clears the hardware buffers without first draining the queue, so queued
                     // bytes are dropped.
                     setCriticalSection();
-                    // Clear output and input hardware buffer.
-                    VBMD.Clear();
-                    // Unbind event notification, close IVI.NET session.
-                    VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, SendEndStored);
-                    // Detaches the stored handler; if Open failed before storing it the cast gives
-                    // null and the removal has no effect.
-                    RR.Device.ToGpibSession().OnServiceRequest -= (ServiceRequestEventHandler)ServiceRequestEventHandlerStored;
-                    unsetCriticalSection();
+                    try
+                    {
+                        // Clear output and input hardware buffer.
+                        VBMD.Clear();
+                        // Unbind event notification, close IVI.NET session.
+                        VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, SendEndStored);
+                        // Detaches the stored handler; if Open failed before storing it the cast
+                        // gives null and the removal has no effect.
+                        RR.Device.ToGpibSession().OnServiceRequest -= (ServiceRequestEventHandler)ServiceRequestEventHandlerStored;
+                    }
+                    finally
+                    {
+                        unsetCriticalSection();
+                    }
                     // Check for pending block.
                     checkPendingBlockAbort();
                 }

@@ -135,9 +135,15 @@ namespace FlexBench.Device.Visa
                     // Clears the hardware buffers without draining the queue, so queued bytes are
                     // dropped.
                     setCriticalSection();
-                    // Clear output and input hardware buffer.
-                    VBMD.Clear();
-                    unsetCriticalSection();
+                    try
+                    {
+                        // Clear output and input hardware buffer.
+                        VBMD.Clear();
+                    }
+                    finally
+                    {
+                        unsetCriticalSection();
+                    }
                     // Check for pending block.
                     checkPendingBlockAbort();
                 }

@@ -114,12 +114,18 @@ namespace FlexBench.Device.Visa
                 _visaMessageDevice = (IVisaMessageDevice)ses;
                 // Buffer sizes.
                 setCriticalSection();
-                // The control transfer buffer and the receive buffer both use ReadBufferSize, so
-                // both hold the same number of bytes.
-                RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
-                ses.ReceiveBufferSize = ReadBufferSize;
-                ses.SendBufferSize = WriteBufferSize;
-                unsetCriticalSection();
+                try
+                {
+                    // The control transfer buffer and the receive buffer both use ReadBufferSize,
+                    // so both hold the same number of bytes.
+                    RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
+                    ses.ReceiveBufferSize = ReadBufferSize;
+                    ses.SendBufferSize = WriteBufferSize;
+                }
+                finally
+                {
+                    unsetCriticalSection();
+                }
                 // Clear everything.
                 ses.Clear();
                 // Read notification.
@@ -158,23 +164,29 @@ namespace FlexBench.Device.Visa
                     // The critical section is held while the queue drains, the pending request
                     // finishes and the hardware buffers are cleared.
                     setCriticalSection();
-                    // Send all bytes pending in the queue.
-                    VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, true);
-                    // Remaining queued bytes are requested and the method blocks until they are
-                    // written, so Clear does not drop them.
-                    if(Queue.Count != 0)
+                    try
                     {
-                        setBlock();
-                        raiseOnDataRequested(DeviceCapabilityFlags.QueueWriting);
-                        waitBlock();
+                        // Send all bytes pending in the queue.
+                        VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, true);
+                        // Remaining queued bytes are requested and the method blocks until they are
+                        // written, so Clear does not drop them.
+                        if(Queue.Count != 0)
+                        {
+                            setBlock();
+                            raiseOnDataRequested(DeviceCapabilityFlags.QueueWriting);
+                            waitBlock();
+                        }
+                        // Wait for pending request.
+                        waitNotRequest();
+                        // Clear output and input hardware buffer.
+                        VBMD.Clear();
                     }
-                    // Wait for pending request.
-                    waitNotRequest();
-                    // Clear output and input hardware buffer.
-                    VBMD.Clear();
-                    // Released before the pending block check and the base close, which may need
-                    // the critical section too.
-                    unsetCriticalSection();
+                    finally
+                    {
+                        // Released on every path, before the pending block check and the base
+                        // close, which may need the critical section too.
+                        unsetCriticalSection();
+                    }
                     // Check for pending block.
                     checkPendingBlockAbort();
                 }

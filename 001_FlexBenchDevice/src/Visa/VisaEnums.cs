@@ -11,11 +11,11 @@ namespace FlexBench.Device.Visa
     {
         /// <summary>
         /// Flags enum: members combine bitwise, as the USB session does with ExclusiveLock |
-        /// LoadConfig, which gives 3.
+        /// LoadConfig, which gives 5.
         /// </summary>
         None = 0,
         ExclusiveLock = 1,
-        LoadConfig = 2
+        LoadConfig = 4
     }
 
     /// <summary>
