@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -335,8 +336,8 @@ namespace Ralderel.OAF.Windows.Gauges
     }
 
     /// <summary>
-    /// Builds a new series template each time, copying the current marker settings. The point
-    /// series takes only MarkerSize.
+    /// Builds a new series template each time, copying the current marker settings and X scale
+    /// type. The point series takes only MarkerSize.
     /// </summary>
     private void OnSeriesTypeChanged()
     {
@@ -399,6 +400,7 @@ namespace Ralderel.OAF.Windows.Gauges
           };
           break;
       }
+      diagramSeries.ArgumentScaleType = AxisXScaleType;
       diagramSeries.ArgumentDataMember = "X";
       diagramSeries.ValueDataMember = "Y";
       diagramSeries.AnimationAutoStartMode = AnimationAutoStartMode.SetStartState;
@@ -432,6 +434,8 @@ namespace Ralderel.OAF.Windows.Gauges
     {
       var lineSeries = (Diagram as XYDiagram2D).SeriesTemplate as LineSeries2D;
       if (lineSeries != null) lineSeries.MarkerSize = MarkerSize;
+      var pointSeries = (Diagram as XYDiagram2D).SeriesTemplate as PointSeries2D;
+      if (pointSeries != null) pointSeries.MarkerSize = MarkerSize;
     }
 
     private void OnLegendVisibleChanged()
@@ -498,13 +502,18 @@ namespace Ralderel.OAF.Windows.Gauges
       var splittedDataPoint = dataPoint.Split(new char[] { DATAPOINT_SEPERATOR }, StringSplitOptions.RemoveEmptyEntries);
       if (splittedDataPoint.Length < 3) return;
 
+      // A point whose Y is not a number is ignored. Numbers are read with the invariant culture,
+      // as the fields are separated by commas.
+      double y;
+      if (!double.TryParse(splittedDataPoint[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y)) return;
+
       // X stays null when the scale type is neither Numerical nor DateTime, or when parsing fails.
       object x = null;
       switch (AxisXScaleType)
       {
         case ScaleType.Numerical:
           double number;
-          if (double.TryParse(splittedDataPoint[1], out number)) x = number;
+          if (double.TryParse(splittedDataPoint[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number)) x = number;
           break;
         case ScaleType.DateTime:
           DateTime dateTime;
@@ -516,7 +525,7 @@ namespace Ralderel.OAF.Windows.Gauges
       {
         Branch = splittedDataPoint[0],
         X = x,
-        Y = Convert.ToDouble(splittedDataPoint[2])
+        Y = y
       });
     }
 

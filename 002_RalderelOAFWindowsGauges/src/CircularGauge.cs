@@ -82,6 +82,14 @@ namespace Ralderel.OAF.Windows.Gauges
             m_arcScale.Ranges.Add(new ArcScaleRange() { StartValue = new RangeValue(33.0, RangeValueType.Absolute), EndValue = new RangeValue(67.0, RangeValueType.Absolute) });
             m_arcScale.Ranges.Add(new ArcScaleRange() { StartValue = new RangeValue(67.0, RangeValueType.Absolute), EndValue = new RangeValue(100.0, RangeValueType.Absolute) });
             Scales.Add(m_arcScale);
+            // Callbacks fire only on a change, so the registered defaults are applied here.
+            OnModelTypeChanged();
+            OnStartAngleChanged();
+            OnEndAngleChanged();
+            OnStartValueChanged();
+            OnEndValueChanged();
+            OnMajorIntervalCountChanged();
+            OnMinorIntervalCountChanged();
         }
 
         public CircularGaugeModelType ModelType

@@ -21,7 +21,7 @@ namespace GaugesExample
         public IEnumerable<DataValue> Take(DataValue latest, int count)
         {
             int x = m_values.Count;
-            m_values.Add(new DataValue("Sine," + x + "," + Math.Sin(x / 10.0)));
+            m_values.Add(new DataValue(FormattableString.Invariant($"Sine,{x},{Math.Sin(x / 10.0)}")));
             return m_values.Skip(m_values.IndexOf(latest) + 1).Take(count).ToList();
         }
     }
