@@ -72,7 +72,7 @@ namespace FlexBench.Device
         protected Int32 PeekCounter { get; set; }
         protected Boolean IsAnalyzer { get; set; }
         protected Boolean SendEndStored { get; set; }
-        protected Object ServiceRequestEventHandlerStored { get; set; }
+        protected ServiceRequestEventHandler ServiceRequestEventHandlerStored { get; set; }
         protected EReceiveEndTerminationMethod ReceiveEndTermination { get; set; }
         protected String TerminationString { get; set; }
         private TimeSpan RequestTimeout => (TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout];

@@ -51,7 +51,7 @@ namespace Ralderel.OAF.Windows.Gauges
           items.Add(Items[0]);
           Items.RemoveAt(0);
         }
-        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, (System.Collections.IList)items, 0));
+        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, items, 0));
       }
     }
 

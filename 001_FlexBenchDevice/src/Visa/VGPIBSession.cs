@@ -73,11 +73,11 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver device IO session.
-                MessageBasedSession ses = (MessageBasedSession)RR.Device.ToMessageBasedSession();
+                MessageBasedSession ses = RR.Device.ToMessageBasedSession();
                 ses.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // No lock and no configuration loading, unlike the USB session.
                 ses.AccessMode = AccessModes.None;
-                _visaMessageDevice = (IVisaMessageDevice)ses;
+                _visaMessageDevice = ses;
                 // Buffer sizes.
                 RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
                 ses.ReceiveBufferSize = ReadBufferSize;
@@ -138,9 +138,9 @@ namespace FlexBench.Device.Visa
                         VBMD.Clear();
                         // Unbind event notification, close IVI.NET session.
                         VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, SendEndStored);
-                        // Detaches the stored handler; if Open failed before storing it the cast
-                        // gives null and the removal has no effect.
-                        RR.Device.ToGpibSession().OnServiceRequest -= (ServiceRequestEventHandler)ServiceRequestEventHandlerStored;
+                        // Detaches the stored handler; if Open failed before storing it, it is
+                        // null and the removal has no effect.
+                        RR.Device.ToGpibSession().OnServiceRequest -= ServiceRequestEventHandlerStored;
                     }
                     finally
                     {

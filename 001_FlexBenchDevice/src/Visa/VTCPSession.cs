@@ -82,7 +82,7 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver IO session.
-                _visaMessageDevice = (IVisaMessageDevice)RR.Device.ToMessageBasedSession();
+                _visaMessageDevice = RR.Device.ToMessageBasedSession();
                 VBMD.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // Attributes.
                 VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout, 100);
@@ -96,11 +96,10 @@ namespace FlexBench.Device.Visa
                 // Read notification.
                 PeekCounter = ReadBufferSize - 1;
                 // In the IVI.NET driver, there are no literals, as strings are plugged via TCP/IP as-is.
-                char[] c = new char[] { VBMD.TerminationCharacter };
                 // The configured termination string is split on the session termination character
                 // and joined again, which removes every occurrence of that character; for example
                 // "a\nb" with '\n' gives "ab".
-                String[] ss = ((String)SettingsSession[EDeviceSetting.TerminationCharacter]).Split(c);
+                String[] ss = ((String)SettingsSession[EDeviceSetting.TerminationCharacter]).Split(VBMD.TerminationCharacter);
                 VBMD.TerminationCharacterEnabled = (Boolean)SettingsSession[EDeviceSetting.TerminationCharacterEnable];
                 // No termination method is applied on receive; only TerminationString keeps the
                 // setting.

@@ -17,9 +17,6 @@ namespace FlexBench.Device.Visa
         /// </summary>
         public override Object GetParameter(string name)
         {
-            // Only filled for the buffer size query, which has to be read under the critical
-            // section before it is returned.
-            Object obj = null;
             try
             {
                 switch(name)
@@ -46,13 +43,12 @@ namespace FlexBench.Device.Visa
                         setCriticalSection();
                         try
                         {
-                            obj = RR.Device.ControlTransfer.BufferSize;
+                            return RR.Device.ControlTransfer.BufferSize;
                         }
                         finally
                         {
                             unsetCriticalSection();
                         }
-                        return obj;
                     // USB Resource.
                     case "USB.BoardNumber":
                         return (RR.Device != null) ? RR.Device.BoardNumber : null;
@@ -98,7 +94,7 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver device IO session.
-                MessageBasedSession ses = (MessageBasedSession)RR.Device.ToMessageBasedSession();
+                MessageBasedSession ses = RR.Device.ToMessageBasedSession();
                 // The request timeout setting is a TimeSpan; for example 2.5 s becomes 2500 ms.
                 ses.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // InterfaceNumber -1 takes only the exclusive lock; the Device protocol value only
@@ -111,7 +107,7 @@ namespace FlexBench.Device.Visa
                 }
                 // Assigned only after the access mode is set, so VBMD is never used on a session
                 // whose access mode is unset.
-                _visaMessageDevice = (IVisaMessageDevice)ses;
+                _visaMessageDevice = ses;
                 // Buffer sizes.
                 setCriticalSection();
                 try
