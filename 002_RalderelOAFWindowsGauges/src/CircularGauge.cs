@@ -188,7 +188,7 @@ namespace Ralderel.OAF.Windows.Gauges
             set { SetValue(Range3EndValueProperty, value); }
         }
 
-        private bool EnableAnimation
+        private new bool EnableAnimation
         {
             get { return base.EnableAnimation; }
             set { base.EnableAnimation = value; }
