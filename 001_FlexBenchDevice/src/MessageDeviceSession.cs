@@ -60,8 +60,8 @@ namespace FlexBench.Device
         };
         public Boolean IsOpen => _isOpen;
         public Exception LastException => _lastException;
-        protected VisaResource RR { get; private set; } = new VisaResource();
-        protected IVisaMessageDevice VBMD => _visaMessageDevice;
+        protected VisaResource Resource { get; private set; } = new VisaResource();
+        protected IVisaMessageDevice VisaMessageDevice => _visaMessageDevice;
         protected ByteQueue Queue { get; } = new ByteQueue();
         protected Int32 ReadBufferSize { get; } = 4096;
         protected Int32 WriteBufferSize { get; } = 4096;
@@ -100,8 +100,8 @@ namespace FlexBench.Device
                 return false;
             }
             dispose();
-            RR = VisaResource.Parse((String)SettingsSession[EDeviceSetting.ResourceString]);
-            RR.Device = new VisaDevice(ResourceManager.Open(RR.ResourceName));
+            Resource = VisaResource.Parse((String)SettingsSession[EDeviceSetting.ResourceString]);
+            Resource.Device = new VisaDevice(ResourceManager.Open(Resource.ResourceName));
             return true;
         }
         /// <summary>
@@ -158,8 +158,8 @@ namespace FlexBench.Device
         /// </summary>
         protected void dispose()
         {
-            RR.Device?.Dispose();
-            RR.Device = null;
+            Resource.Device?.Dispose();
+            Resource.Device = null;
             _visaMessageDevice = null;
         }
         #endregion

@@ -23,29 +23,29 @@ namespace FlexBench.Device.Visa
                 switch(name)
                 {
                     // Device.
-                    case "Device.ResourceString": return (RR.Device != null) ? RR.Device.ResourceString : null;
-                    case "Device.ManufacturerName": return (RR.Device != null) ? RR.Device.ManufacturerName : null;
-                    case "Device.ModelCode": return (RR.Device != null) ? RR.Device.ModelCode : null;
-                    case "Device.SerialNumber": return (RR.Device != null) ? RR.Device.SerialNumber : null;
+                    case "Device.ResourceString": return (Resource.Device != null) ? Resource.Device.ResourceString : null;
+                    case "Device.ManufacturerName": return (Resource.Device != null) ? Resource.Device.ManufacturerName : null;
+                    case "Device.ModelCode": return (Resource.Device != null) ? Resource.Device.ModelCode : null;
+                    case "Device.SerialNumber": return (Resource.Device != null) ? Resource.Device.SerialNumber : null;
                     // GPIB resource.
                     case "GPIB.BoardNumber":
-                        return (RR.Device != null) ? RR.Device.BoardNumber : null;
+                        return (Resource.Device != null) ? Resource.Device.BoardNumber : null;
                     case "GPIB.PrimaryAddress":
-                        return RR.Address;
+                        return Resource.Address;
                     case "GPIB.SecondaryAddress":
-                        return (RR.Device != null) ? RR.Device.SecondaryAddress : 0;
+                        return (Resource.Device != null) ? Resource.Device.SecondaryAddress : 0;
                     case "GPIB.HardwareInterface":
-                        return (RR.Device != null) ? RR.Device.HardwareInterface : null;
+                        return (Resource.Device != null) ? Resource.Device.HardwareInterface : null;
                     case "GPIB.ResourceClass":
-                        return (RR.Device != null) ? RR.Device.ResourceClass : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceClass : null;
                     case "GPIB.ResourceManager":
-                        return (RR.Device != null) ? RR.Device.ResourceManager : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceManager : null;
                     case "GPIB.ResourceName":
-                        return (RR.Device != null) ? RR.Device.ResourceName : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceName : null;
                     case "GPIB.ResourceType":
-                        return (RR.Device != null) ? RR.Device.ResourceType : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceType : null;
                     case "GPIB.ResourceVersion":
-                        return (RR.Device != null) ? RR.Device.ResourceVersion : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceVersion : null;
                 }
             }
             catch(Exception ex)
@@ -73,27 +73,27 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver device IO session.
-                MessageBasedSession ses = RR.Device.ToMessageBasedSession();
+                MessageBasedSession ses = Resource.Device.ToMessageBasedSession();
                 ses.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // No lock and no configuration loading, unlike the USB session.
                 ses.AccessMode = AccessModes.None;
                 _visaMessageDevice = ses;
                 // Buffer sizes.
-                RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
+                Resource.Device.ControlTransfer.BufferSize = ReadBufferSize;
                 ses.ReceiveBufferSize = ReadBufferSize;
                 ses.SendBufferSize = WriteBufferSize;
                 // Set attributes that allow reading and writing past 4k, as some instruments have bufferes larger than this.
-                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.MaximumPendingReads, long.MaxValue);
+                VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.MaximumPendingReads, long.MaxValue);
                 // The session does not act as GPIB system controller.
-                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.GpibEnableSystemController, false);
+                VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.GpibEnableSystemController, false);
                 // Clear everything.
                 if (!IsAnalyzer)
                     ses.Clear();
                 // IO notification setup.
-                SendEndStored = VBMD.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled);
+                SendEndStored = VisaMessageDevice.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled);
                 // The handler is stored so Close can unsubscribe the same delegate instance.
                 ServiceRequestEventHandler deleg = new ServiceRequestEventHandler(serviceRequestEvent);
-                RR.Device.ToGpibSession().OnServiceRequest += deleg;
+                Resource.Device.ToGpibSession().OnServiceRequest += deleg;
                 ServiceRequestEventHandlerStored = deleg;
                 PeekCounter = ReadBufferSize - 1;
                 // Device state,
@@ -127,7 +127,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // DeInit.
-                if(RR.Device != null)
+                if(Resource.Device != null)
                 {
                     // Clears the hardware buffers without first draining the queue, so queued
                     // bytes are dropped.
@@ -135,12 +135,12 @@ namespace FlexBench.Device.Visa
                     try
                     {
                         // Clear output and input hardware buffer.
-                        VBMD.Clear();
+                        VisaMessageDevice.Clear();
                         // Unbind event notification, close IVI.NET session.
-                        VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, SendEndStored);
+                        VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, SendEndStored);
                         // Detaches the stored handler; if Open failed before storing it, it is
                         // null and the removal has no effect.
-                        RR.Device.ToGpibSession().OnServiceRequest -= ServiceRequestEventHandlerStored;
+                        Resource.Device.ToGpibSession().OnServiceRequest -= ServiceRequestEventHandlerStored;
                     }
                     finally
                     {
@@ -218,7 +218,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // Get preferred byte count depending on hardware capabilities.
-                Int32 sizeWarranty = VBMD.GetAttribute(WarrantyQueueWriteSizeName);
+                Int32 sizeWarranty = VisaMessageDevice.GetAttribute(WarrantyQueueWriteSizeName);
                 // Block and send.
                 setCriticalSection();
                 try
@@ -227,9 +227,9 @@ namespace FlexBench.Device.Visa
                     // writes blocks of at least SizeMin bytes.
                     if(sizeWarranty > 0)
                     {
-                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                    ? VBMD.Write(Queue.GetFast(count, true), count)
-                                    : VBMD.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
+                        sizeToWrite = (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
+                                    ? VisaMessageDevice.Write(Queue.GetFast(count, true), count)
+                                    : VisaMessageDevice.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
                     }
                     else
                     {
@@ -246,9 +246,9 @@ namespace FlexBench.Device.Visa
                             // At least SizeMin bytes are sent per pass; for example rest 10 with
                             // SizeMin 64 sends 64 bytes.
                             sizeToSend = rest > sizeMin ? rest : sizeMin;
-                            sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                        ? VBMD.Write(Queue.GetFast(sizeToSend, true), sizeToSend)
-                                        : VBMD.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
+                            sizeToWrite += (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
+                                        ? VisaMessageDevice.Write(Queue.GetFast(sizeToSend, true), sizeToSend)
+                                        : VisaMessageDevice.Write(Queue.GetFast(sizeWarranty, true), sizeWarranty);
                         }
                     }
                 }

@@ -22,42 +22,42 @@ namespace FlexBench.Device.Visa
             switch(name)
             {
                 // Device.
-                case "Device.ResourceString": return (RR.Device != null) ? RR.Device.ResourceString : null;
-                case "Device.ManufacturerName": return (RR.Device != null) ? RR.Device.ManufacturerName : null;
-                case "Device.ModelCode": return (RR.Device != null) ? RR.Device.ModelCode : null;
-                case "Device.SerialNumber": return (RR.Device != null) ? RR.Device.SerialNumber : null;
+                case "Device.ResourceString": return (Resource.Device != null) ? Resource.Device.ResourceString : null;
+                case "Device.ManufacturerName": return (Resource.Device != null) ? Resource.Device.ManufacturerName : null;
+                case "Device.ModelCode": return (Resource.Device != null) ? Resource.Device.ModelCode : null;
+                case "Device.SerialNumber": return (Resource.Device != null) ? Resource.Device.SerialNumber : null;
                 // TCP(IP) attributes.
                 case "TCPIP.BoardNumber":
-                    return (RR.Device != null) ? RR.Device.BoardNumber : null;
+                    return (Resource.Device != null) ? Resource.Device.BoardNumber : null;
                 case "TCPIP.HardwareInterface":
-                    return (RR.Device != null) ? RR.Device.HardwareInterface : null;
+                    return (Resource.Device != null) ? Resource.Device.HardwareInterface : null;
                 case "TCPIP.Host":
-                    // Host, Alias, Port and Protocol come from RR itself and are returned even
+                    // Host, Alias, Port and Protocol come from Resource itself and are returned even
                     // with no device bound.
-                    return RR.Host;
+                    return Resource.Host;
                 case "TCPIP.LockUsername":
-                    return RR.Alias;
+                    return Resource.Alias;
                 case "TCPIP.Port":
-                    return RR.Port;
+                    return Resource.Port;
                 case "TCPIP.Protocol":
-                    return RR.Protocol;
+                    return Resource.Protocol;
                 case "TCPIP.ResourceClass":
-                    return (RR.Device != null) ? RR.Device.ResourceClass : null;
+                    return (Resource.Device != null) ? Resource.Device.ResourceClass : null;
                 case "TCPIP.ResourceManager":
-                    return (RR.Device != null) ? RR.Device.ResourceManager : null;
+                    return (Resource.Device != null) ? Resource.Device.ResourceManager : null;
                 case "TCPIP.ResourceName":
-                    return (RR.Device != null) ? RR.Device.ResourceName : null;
+                    return (Resource.Device != null) ? Resource.Device.ResourceName : null;
                 case "TCPIP.ResourceType":
-                    return (RR.Device != null) ? RR.Device.ResourceType : null;
+                    return (Resource.Device != null) ? Resource.Device.ResourceType : null;
                 case "TCPIP.ResourceVersion":
-                    return (RR.Device != null) ? RR.Device.ResourceVersion : null;
+                    return (Resource.Device != null) ? Resource.Device.ResourceVersion : null;
                 case "TCPIP.SocketSendTimeoutMilliseconds":
                     setCriticalSection();
                     try
                     {
-                        // Read under the critical section; RR.Device is not null-checked, so a
+                        // Read under the critical section; Resource.Device is not null-checked, so a
                         // missing device throws.
-                        return RR.Device.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout);
+                        return Resource.Device.GetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout);
                     }
                     finally
                     {
@@ -82,25 +82,25 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver IO session.
-                _visaMessageDevice = RR.Device.ToMessageBasedSession();
-                VBMD.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
+                _visaMessageDevice = Resource.Device.ToMessageBasedSession();
+                VisaMessageDevice.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // Attributes.
-                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout, 100);
+                VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketSendTimeout, 100);
                 // Taken from the NoDelay setting; the cast throws if that setting is not a
                 // Boolean.
-                VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketNoDelayEnabled, (Boolean)SettingsSession[EDeviceSetting.NoDelay]);
+                VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SocketNoDelayEnabled, (Boolean)SettingsSession[EDeviceSetting.NoDelay]);
                 // Buffer sizes.
-                VBMD.ReceiveBufferSize = ReadBufferSize;
-                VBMD.SendBufferSize = WriteBufferSize;
-                VBMD.Clear();
+                VisaMessageDevice.ReceiveBufferSize = ReadBufferSize;
+                VisaMessageDevice.SendBufferSize = WriteBufferSize;
+                VisaMessageDevice.Clear();
                 // Read notification.
                 PeekCounter = ReadBufferSize - 1;
                 // In the IVI.NET driver, there are no literals, as strings are plugged via TCP/IP as-is.
                 // The configured termination string is split on the session termination character
                 // and joined again, which removes every occurrence of that character; for example
                 // "a\nb" with '\n' gives "ab".
-                String[] ss = ((String)SettingsSession[EDeviceSetting.TerminationCharacter]).Split(VBMD.TerminationCharacter);
-                VBMD.TerminationCharacterEnabled = (Boolean)SettingsSession[EDeviceSetting.TerminationCharacterEnable];
+                String[] ss = ((String)SettingsSession[EDeviceSetting.TerminationCharacter]).Split(VisaMessageDevice.TerminationCharacter);
+                VisaMessageDevice.TerminationCharacterEnabled = (Boolean)SettingsSession[EDeviceSetting.TerminationCharacterEnable];
                 // No termination method is applied on receive; only TerminationString keeps the
                 // setting.
                 ReceiveEndTermination = EReceiveEndTerminationMethod.none;
@@ -129,7 +129,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // DeInit.
-                if(RR.Device != null)
+                if(Resource.Device != null)
                 {
                     // Clears the hardware buffers without draining the queue, so queued bytes are
                     // dropped.
@@ -137,7 +137,7 @@ namespace FlexBench.Device.Visa
                     try
                     {
                         // Clear output and input hardware buffer.
-                        VBMD.Clear();
+                        VisaMessageDevice.Clear();
                     }
                     finally
                     {
@@ -216,7 +216,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // Get preferred byte count depending on device HW and SW capabilities.
-                Int32 sizeWarrantyHW = VBMD.GetAttribute(WarrantyQueueWriteSizeName),
+                Int32 sizeWarrantyHW = VisaMessageDevice.GetAttribute(WarrantyQueueWriteSizeName),
                       sizeWarrantySW = WriteBufferSize;
                 // Non-atomic.
                 setCriticalSection();
@@ -226,9 +226,9 @@ namespace FlexBench.Device.Visa
                     // single block the size of the write buffer.
                     if(0 < Queue.Count)
                     {
-                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                    ? VBMD.Write(Queue.GetFast(count, true), count)
-                                    : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                        sizeToWrite = (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
+                                    ? VisaMessageDevice.Write(Queue.GetFast(count, true), count)
+                                    : VisaMessageDevice.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
                     }
                 }
                 finally

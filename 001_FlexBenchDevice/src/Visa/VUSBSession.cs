@@ -22,28 +22,28 @@ namespace FlexBench.Device.Visa
                 switch(name)
                 {
                     // Device.
-                    case "Device.ResourceString": return (RR.Device != null) ? RR.Device.ResourceString : null;
+                    case "Device.ResourceString": return (Resource.Device != null) ? Resource.Device.ResourceString : null;
                     // Each device lookup returns null rather than throwing while no device is
                     // bound.
-                    case "Device.ManufacturerName": return (RR.Device != null) ? RR.Device.ManufacturerName : null;
-                    case "Device.ModelCode": return (RR.Device != null) ? RR.Device.ModelCode : null;
-                    case "Device.SerialNumber": return (RR.Device != null) ? RR.Device.SerialNumber : null;
+                    case "Device.ManufacturerName": return (Resource.Device != null) ? Resource.Device.ManufacturerName : null;
+                    case "Device.ModelCode": return (Resource.Device != null) ? Resource.Device.ModelCode : null;
+                    case "Device.SerialNumber": return (Resource.Device != null) ? Resource.Device.SerialNumber : null;
                     // Interface.
                     case "USB.InterfaceNumber":
                     case "INTFC":
                         // Both names map to the same value, and 0 is returned when no device is
                         // bound.
-                        return (RR.Device != null) ? RR.Device.InterfaceNumber : 0;
+                        return (Resource.Device != null) ? Resource.Device.InterfaceNumber : 0;
                     case "USB.Protocol":
-                        return (RR.Device != null) ? RR.Device.Protocol : null;
+                        return (Resource.Device != null) ? Resource.Device.Protocol : null;
                     case "USB.ControlTransfer.BufferSize":
-                        // Unlike the other cases this one reads RR.Device with no null check, so a
-                        // missing device throws and falls through to the base lookup; the critical
+                        // Unlike the other cases this one reads Resource.Device with no null check, so
+                        // a missing device throws and falls through to the base lookup; the critical
                         // section is released either way.
                         setCriticalSection();
                         try
                         {
-                            return RR.Device.ControlTransfer.BufferSize;
+                            return Resource.Device.ControlTransfer.BufferSize;
                         }
                         finally
                         {
@@ -51,19 +51,19 @@ namespace FlexBench.Device.Visa
                         }
                     // USB Resource.
                     case "USB.BoardNumber":
-                        return (RR.Device != null) ? RR.Device.BoardNumber : null;
+                        return (Resource.Device != null) ? Resource.Device.BoardNumber : null;
                     case "USB.HardwareInterface":
-                        return (RR.Device != null) ? RR.Device.HardwareInterface : null;
+                        return (Resource.Device != null) ? Resource.Device.HardwareInterface : null;
                     case "USB.ResourceClass":
-                        return (RR.Device != null) ? RR.Device.ResourceClass : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceClass : null;
                     case "USB.ResourceManager":
-                        return (RR.Device != null) ? RR.Device.ResourceManager : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceManager : null;
                     case "USB.ResourceName":
-                        return (RR.Device != null) ? RR.Device.ResourceName : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceName : null;
                     case "USB.ResourceType":
-                        return (RR.Device != null) ? RR.Device.ResourceType : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceType : null;
                     case "USB.ResourceVersion":
-                        return (RR.Device != null) ? RR.Device.ResourceVersion : null;
+                        return (Resource.Device != null) ? Resource.Device.ResourceVersion : null;
                 }
             }
             catch(Exception ex)
@@ -94,19 +94,19 @@ namespace FlexBench.Device.Visa
                     throw new InvalidOperationException("Failed to do common open procedure.");
                 }
                 // Native driver device IO session.
-                MessageBasedSession ses = RR.Device.ToMessageBasedSession();
+                MessageBasedSession ses = Resource.Device.ToMessageBasedSession();
                 // The request timeout setting is a TimeSpan; for example 2.5 s becomes 2500 ms.
                 ses.TimeoutMilliseconds = (Int32)((TimeSpan)SettingsSession[EDeviceSetting.RequestTimeout]).TotalMilliseconds;
                 // InterfaceNumber -1 takes only the exclusive lock; the Device protocol value only
                 // loads the configuration; any other value does both.
-                switch(RR.InterfaceNumber)
+                switch(Resource.InterfaceNumber)
                 {
                     case -1: ses.AccessMode = AccessModes.ExclusiveLock; break;
                     case (Int32)EInterfaceProtocol.Device: ses.AccessMode = AccessModes.LoadConfig; break;
                     default: ses.AccessMode = AccessModes.ExclusiveLock | AccessModes.LoadConfig; break;
                 }
-                // Assigned only after the access mode is set, so VBMD is never used on a session
-                // whose access mode is unset.
+                // Assigned only after the access mode is set, so VisaMessageDevice is never used on
+                // a session whose access mode is unset.
                 _visaMessageDevice = ses;
                 // Buffer sizes.
                 setCriticalSection();
@@ -114,7 +114,7 @@ namespace FlexBench.Device.Visa
                 {
                     // The control transfer buffer and the receive buffer both use ReadBufferSize,
                     // so both hold the same number of bytes.
-                    RR.Device.ControlTransfer.BufferSize = ReadBufferSize;
+                    Resource.Device.ControlTransfer.BufferSize = ReadBufferSize;
                     ses.ReceiveBufferSize = ReadBufferSize;
                     ses.SendBufferSize = WriteBufferSize;
                 }
@@ -155,7 +155,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // DeInit.
-                if(RR.Device != null)
+                if(Resource.Device != null)
                 {
                     // The critical section is held while the queue drains, the pending request
                     // finishes and the hardware buffers are cleared.
@@ -163,7 +163,7 @@ namespace FlexBench.Device.Visa
                     try
                     {
                         // Send all bytes pending in the queue.
-                        VBMD.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, true);
+                        VisaMessageDevice.SetAttribute(NationalInstruments.Visa.ResourceAttribute.SuppressEndEnabled, true);
                         // Remaining queued bytes are requested and the method blocks until they are
                         // written, so Clear does not drop them.
                         if(Queue.Count != 0)
@@ -175,7 +175,7 @@ namespace FlexBench.Device.Visa
                         // Wait for pending request.
                         waitNotRequest();
                         // Clear output and input hardware buffer.
-                        VBMD.Clear();
+                        VisaMessageDevice.Clear();
                     }
                     finally
                     {
@@ -261,7 +261,7 @@ namespace FlexBench.Device.Visa
             try
             {
                 // Get preferred byte count depending on device HW and SW capabilities.
-                Int32 sizeWarrantyHW = VBMD.GetAttribute(WarrantyQueueWriteSizeName),
+                Int32 sizeWarrantyHW = VisaMessageDevice.GetAttribute(WarrantyQueueWriteSizeName),
                       sizeWarrantySW = WriteBufferSize;
                 // A positive hardware guarantee size sends one chunk of that size; 0 falls back to
                 // looping in chunks of the write buffer size.
@@ -272,9 +272,9 @@ namespace FlexBench.Device.Visa
                     {
                         // In synchronous mode exactly count bytes are sent; otherwise one block of
                         // sizeWarrantyHW bytes, for example 512.
-                        sizeToWrite = (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                    ? VBMD.Write(Queue.GetFast(count, true), count)
-                                    : VBMD.Write(Queue.GetFast(sizeWarrantyHW, true), sizeWarrantyHW);
+                        sizeToWrite = (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
+                                    ? VisaMessageDevice.Write(Queue.GetFast(count, true), count)
+                                    : VisaMessageDevice.Write(Queue.GetFast(sizeWarrantyHW, true), sizeWarrantyHW);
                     }
                     finally
                     {
@@ -316,9 +316,9 @@ namespace FlexBench.Device.Visa
                                 // Bytes still to be sent in this call, for example 3000 - 1024 = 1976
                                 // after the first pass.
                                 Int32 rest = count - sizeToWrite;
-                                sizeToWrite += (Boolean)VBMD.GetAttribute(SynchronousIOModeName)
-                                            ? VBMD.Write(Queue.GetFast(rest, true), rest)
-                                            : VBMD.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
+                                sizeToWrite += (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
+                                            ? VisaMessageDevice.Write(Queue.GetFast(rest, true), rest)
+                                            : VisaMessageDevice.Write(Queue.GetFast(sizeWarrantySW, true), sizeWarrantySW);
                                 // packageDelay runs under SyncDeviceIO so the delay between bulk
                                 // packets is not interleaved with other device IO.
                                 lock(SyncDeviceIO)
