@@ -243,8 +243,8 @@ namespace FlexBench.Device.Visa
                         {
                             // Block.
                             Int32 rest = count - sizeToWrite;
-                            // At least SizeMin bytes are sent per pass; for example rest 10 with
-                            // SizeMin 64 sends 64 bytes.
+                            // At least SizeMin bytes are asked for per pass, and the queue hands out
+                            // no more than it holds; for example rest 10 with SizeMin 64 sends 10.
                             sizeToSend = rest > sizeMin ? rest : sizeMin;
                             sizeToWrite += (Boolean)VisaMessageDevice.GetAttribute(SynchronousIOModeName)
                                         ? VisaMessageDevice.Write(Queue.GetFast(sizeToSend, true), sizeToSend)
